@@ -7,16 +7,20 @@ namespace QuadaRo.CustomTradeBar.Applications.Properties
     public static class DependencyObjectExtensions
     {
         /// <summary>
-        /// Enumerates the paths of the element's data bindings.
+        /// Lists the paths of the element's data bindings.
         /// </summary>
         public static IEnumerable<string> EnumerateBindingPaths(this DependencyObject obj)
         {
+            List<string> paths = new List<string>();
+
             for (LocalValueEnumerator localValueEnumerator = obj.GetLocalValueEnumerator(); localValueEnumerator.MoveNext();)
             {
                 Binding binding = BindingOperations.GetBinding(obj, localValueEnumerator.Current.Property);
                 if (binding != null && binding.Path != null)
-                    yield return binding.Path.Path;
+                    paths.Add(binding.Path.Path);
             }
+
+            return paths;
         }
     }
 }

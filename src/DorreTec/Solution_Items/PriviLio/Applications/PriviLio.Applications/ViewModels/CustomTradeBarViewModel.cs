@@ -29,6 +29,7 @@ using MEFedMVVM.ViewModelLocator;
 
 using QuadaRo.CustomTradeBar.Applications.Properties;
 using QuadaRo.Infrastructure.MVVM.Commands;
+using QuadaRo.Infrastructure.MVVM.Messaging;
 using QuadaRo.Infrastructure.MVVM.ViewModels;
 #endregion
 
@@ -113,6 +114,47 @@ namespace QuadaRo.CustomTradeBar.Applications.ViewModels
         #endregion
 
         #region Constructors
+        [ImportingConstructor]
+        public CustomTradeBarViewModel(IViewAwareStatus viewAwareStatusService, IMessageBoxService messageBoxService, IOXDataModel modelInterface)
+        {
+            _viewAwareStatusService = viewAwareStatusService;
+            _messageBoxService = messageBoxService;
+            _modelInterface = modelInterface;
+            orderEvents_ = modelInterface as IOXDataModelEvents;
+
+            Order = _modelInterface.Order;
+            _actions = _modelInterface.Actions;
+            _orderTypes = _modelInterface.OrderTypes;
+            _accounts = _modelInterface.Accounts;
+            _symbolsInfo = _modelInterface.SymbolsInfo;
+            _closeState = _modelInterface.ClosePositionState;
+            _cancelState = _modelInterface.CancelOrderState;
+            _modelInterface.GetPreferences(out _preferences);
+
+            _fundSources = new CollectionProperty<SimpleClassProperty<string>>();
+            _taxationMethods = new CollectionProperty<SimpleClassProperty<string>>();
+            _lotSelectionMethods = new CollectionProperty<SimpleClassProperty<string>>();
+            AccountList = new AccountListViewModel();
+            SymbolsInfo = new SymbolsInfoViewModel();
+            FundSourceList = new FundSourceListViewModel();
+            TaxationMethodList = new TaxationMethodListViewModel();
+            LotSelectionMethodList = new LotSelectionMethodListViewModel();
+            Layouts = new List<KeyValuePair<string, string>>();
+
+            SubscribeToEvents();
+            if (orderEvents_ != null)
+            {
+                orderEvents_.Reset += OnReset;
+                orderEvents_.SellStatusChanged += OnSellStatusChanged;
+                orderEvents_.BuyStatusChanged += OnBuyStatusChanged;
+            }
+
+            BuyState = (OrderAction)Order.BuyState;
+            SellState = (OrderAction)Order.SellState;
+            ManageAccounts(_accounts);
+            ManageSymbolsList(_symbolsInfo);
+        }
+
         #region Serialization
         #endregion
         #endregion
@@ -766,6 +808,7 @@ namespace QuadaRo.CustomTradeBar.Applications.ViewModels
             string newCategory = AssetClassFromCategoryInt(Order.MarketData.Category);
 
             _currentAssetClass = newCategory;
+            Mediator.Instance.NotifyColleagues<string>("AssetClassChanged", newCategory);
         }
 
         private void PositionQuantity_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
