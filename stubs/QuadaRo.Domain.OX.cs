@@ -232,26 +232,12 @@ namespace QuadaRo.Domain.OX
 
         public void GetFundSources(ref CollectionProperty<SimpleClassProperty<string>> fundSources, string accountId, ref string fundSource)
         {
-            Account account;
-            if (accountId == null || !_accounts.TryGetValue(accountId, out account))
-                return;
-
-            if (!account.FundSources.Contains(fundSource))
-                fundSource = account.FundSources.FirstOrDefault();
-
-            fundSources.Value = Properties(account.FundSources);
+            DeliverAccountChoices(fundSources, accountId, ref fundSource, a => a.FundSources);
         }
 
         public void GetTaxationMethods(ref CollectionProperty<SimpleClassProperty<string>> taxationMethods, string accountId, ref string taxationMethod)
         {
-            Account account;
-            if (accountId == null || !_accounts.TryGetValue(accountId, out account))
-                return;
-
-            if (!account.TaxationMethods.Contains(taxationMethod))
-                taxationMethod = account.TaxationMethods.FirstOrDefault();
-
-            taxationMethods.Value = Properties(account.TaxationMethods);
+            DeliverAccountChoices(taxationMethods, accountId, ref taxationMethod, a => a.TaxationMethods);
         }
 
         public void GetLotSelectionMethods(ref CollectionProperty<SimpleClassProperty<string>> lotSelectionMethods)
@@ -354,6 +340,22 @@ namespace QuadaRo.Domain.OX
         private static CollectionProperty<SimpleClassProperty<string>> Names(Type enumType)
         {
             return new CollectionProperty<SimpleClassProperty<string>> { Value = Properties(Enum.GetNames(enumType)) };
+        }
+
+        /// <summary>
+        /// Delivers the account's choices, and its first one when the chosen one is not among them.
+        /// </summary>
+        private void DeliverAccountChoices(CollectionProperty<SimpleClassProperty<string>> list, string accountId, ref string chosen, Func<Account, string[]> choicesOf)
+        {
+            Account account;
+            if (accountId == null || !_accounts.TryGetValue(accountId, out account))
+                return;
+
+            string[] choices = choicesOf(account);
+            if (!choices.Contains(chosen))
+                chosen = choices.FirstOrDefault();
+
+            list.Value = Properties(choices);
         }
 
         /// <summary>
