@@ -27,6 +27,11 @@ namespace QuadaRo.CustomTradeBar.Applications.Tests
 
             Assert.Equal(new[] { 11.02, 11.01, 11.00, 10.99, 10.98 }, bid.Prices.Select(p => Math.Round(p.Price, 2)).ToArray());
             Assert.Equal(20.00, ask.Prices[2].Price, 6);
+
+            bid.Dispose();
+            order.MarketData.Bid.Value = 12.00;
+
+            Assert.Equal(11.00, bid.Prices[2].Price, 6);
         }
 
         [Fact]

@@ -7,7 +7,7 @@ using System.ComponentModel;
 
 namespace QuadaRo.CustomTradeBar.Applications.ViewModels
 {
-    public class PriceListViewModel
+    public class PriceListViewModel : IDisposable
     {
         #region Private Members
 
@@ -18,6 +18,7 @@ namespace QuadaRo.CustomTradeBar.Applications.ViewModels
 
         bool _bid = true;
         double _minmove = 0.01;
+        Order _order;
         #endregion
 
         #region Public Properties
@@ -41,6 +42,7 @@ namespace QuadaRo.CustomTradeBar.Applications.ViewModels
         {
             _range = range;
             _bid = bid;
+            _order = order;
             
             double price = _bid ? (double)order.MarketData.Bid : (double)order.MarketData.Ask;
             
@@ -53,6 +55,12 @@ namespace QuadaRo.CustomTradeBar.Applications.ViewModels
 
             if (_bid) ((Model)order.MarketData.Bid).PropertyChanged += new PropertyChangedEventHandler(PriceChanged);
             else ((Model)order.MarketData.Ask).PropertyChanged += new PropertyChangedEventHandler(PriceChanged);
+        }
+
+        public void Dispose()
+        {
+            if (_bid) ((Model)_order.MarketData.Bid).PropertyChanged -= new PropertyChangedEventHandler(PriceChanged);
+            else ((Model)_order.MarketData.Ask).PropertyChanged -= new PropertyChangedEventHandler(PriceChanged);
         }
 
         private void PriceChanged(object sender, PropertyChangedEventArgs e)
