@@ -1084,7 +1084,7 @@ namespace QuadaRo.CustomTradeBar.Applications.ViewModels
                         Properties.PropertyBag.AutoPrice == AutoPrice.MarketClosePrice ||
                         Properties.PropertyBag.AutoPrice == AutoPrice.MarketIndex)
                     {
-                        Order.LimitPrice.Value.Value = (double)Properties.PropertyBag.Offset;
+                        Order.LimitPrice.Value.Value = Properties.PropertyBag.Offset;
                     }
                 }
                 else

@@ -8,8 +8,8 @@ namespace QuadaRo.CustomTradeBar.Applications.ViewModels
 {
     public class MarkedPrice : ViewModelBase
     {
-        private double _price = new double();
-        private bool _inRange = new bool();
+        private double _price;
+        private bool _inRange;
 
         public double Price
         {

@@ -109,9 +109,8 @@ namespace QuadaRo.CustomTradeBar.Applications.ViewModels
 
         public static readonly DependencyProperty QuantityProperty = DependencyProperty.RegisterAttached(
             "Quantity", typeof(double), typeof(Properties),
-            new UIPropertyMetadata(dVal)
+            new UIPropertyMetadata(0.0)
         );
-        static double dVal = 0.0;
         public static double GetQuantity(DependencyObject obj)
         {
             return (double)obj.GetValue(QuantityProperty);
